@@ -74,10 +74,10 @@ namespace K60主控器硬件功能测试
                 flag = 0;               
                 // An odd flag means the last byte was an escape, so a 0x55 right after it does not
                 // end the frame.
-                for (byte position = frameCount; tomp != 0X55 || flag % 2 == 1; )
+                for (byte position = frameCount; ; )
                 {
                     tomp = (byte)Port.ReadByte();
-                    if (tomp == 0X55 && (tomp != 0X55 || flag % 2 != 1)) ;
+                    if (tomp == 0X55 && (tomp != 0X55 || flag % 2 != 1)) break;
                     else if (position > 0 && tomp == 0XA5) { if (tomp1 != 0XA5) flag = 1; else flag++; }
                     else flag = 0;   
                      
