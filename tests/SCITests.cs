@@ -29,6 +29,7 @@ namespace K60主控器硬件功能测试
             port.Dispose();
             board.Kill();
             board.WaitForExit();
+            Directory.Delete(Path.GetDirectoryName(path), true);
         }
 
         // Sends bytes and reads one frame back; null when SCIReceiveData returns false.
