@@ -80,9 +80,9 @@ namespace K60主控器硬件功能测试
             sci.SCIInit(port, path, 115200);
             Assert.Equal(Padded(0xAA, 0x0C, 0x01, 0xA5, 0x03, 0x55, 0x04, 0xAA, 0x02, 0x55),
                 Echo(0x01, 0x02, 0xAA, 0x0C, 0x01, 0xA5, 0xA5, 0x03, 0xA5, 0x55, 0x04, 0xA5, 0xAA, 0x02, 0x55));
-            byte[] full = new byte[] { 0xAA }.Concat(Enumerable.Repeat((byte)0x01, 62)).Append((byte)0x55).ToArray();
-            Assert.Equal(full, Echo(full));
-            Assert.Null(Echo(new byte[] { 0xAA }.Concat(Enumerable.Repeat((byte)0x01, 63)).Append((byte)0x55).ToArray()));
+            byte[] Frame(int dataBytes) => new byte[] { 0xAA }.Concat(Enumerable.Repeat((byte)0x01, dataBytes)).Append((byte)0x55).ToArray();
+            Assert.Equal(Frame(62), Echo(Frame(62)));
+            Assert.Null(Echo(Frame(63)));
         }
 
         [Fact]
