@@ -55,8 +55,8 @@ namespace K60主控器硬件功能测试
             byte flag=0;
             byte frameCount = 0;
 
-            receiveSize = Port.BytesToRead;
             try {           
+                receiveSize = Port.BytesToRead;
                 ReceiveArray= new byte[64];
                 tomp =(byte) Port.ReadByte();
                 // Discards every byte before the first 0xAA.

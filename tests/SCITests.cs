@@ -72,6 +72,7 @@ namespace K60主控器硬件功能测试
             port.Close();
             byte[] frame = { 0xAA, 0x55 };
             Assert.False(sci.SCISendData(port, ref frame));
+            Assert.False(sci.SCIReceiveData(port, ref received));
         }
 
         [Fact]
