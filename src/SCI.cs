@@ -77,7 +77,7 @@ namespace K60主控器硬件功能测试
                 for (byte position = frameCount; ; )
                 {
                     tomp = (byte)Port.ReadByte();
-                    if (tomp == 0X55 && (tomp != 0X55 || flag % 2 != 1)) break;
+                    if (tomp == 0X55 && flag % 2 != 1) break;
                     else if (position > 0 && tomp == 0XA5) { if (tomp1 != 0XA5) flag = 1; else flag++; }
                     else flag = 0;   
                      
