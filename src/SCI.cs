@@ -51,48 +51,48 @@ namespace K60主控器硬件功能测试
         {
             int receiveSize;
             int i;
-            byte tomp,tomp1;
+            byte current,previous;
             byte flag=0;
             byte frameCount = 0;
 
             try {           
                 receiveSize = Port.BytesToRead;
                 ReceiveArray= new byte[64];
-                tomp =(byte) Port.ReadByte();
+                current =(byte) Port.ReadByte();
                 // Discards every byte before the first 0xAA.
-                while (tomp != 0Xaa)
+                while (current != 0Xaa)
                 {
-                    tomp = (byte)Port.ReadByte();
+                    current = (byte)Port.ReadByte();
                     frameCount++;
                 }
                 i = 0;
-                ReceiveArray[i]=tomp;
+                ReceiveArray[i]=current;
                 i++;
                 frameCount++;
-                tomp1=tomp;
+                previous=current;
 
                 flag = 0;               
                 // An odd flag means the last byte was an escape, so a 0x55 right after it does not
                 // end the frame.
                 for (byte position = frameCount; ; )
                 {
-                    tomp = (byte)Port.ReadByte();
-                    if (tomp == 0X55 && flag % 2 != 1) break;
-                    else if (position > 0 && tomp == 0XA5) { if (tomp1 != 0XA5) flag = 1; else flag++; }
+                    current = (byte)Port.ReadByte();
+                    if (current == 0X55 && flag % 2 != 1) break;
+                    else if (position > 0 && current == 0XA5) { if (previous != 0XA5) flag = 1; else flag++; }
                     else flag = 0;   
                      
                     // Only the escape byte itself is skipped. The byte after an escape is stored
                     // like any other.
-                    if (flag % 2 == 1) {position++; tomp1=tomp;}
+                    if (flag % 2 == 1) {position++; previous=current;}
                     else
-                    {ReceiveArray[i]=tomp;
+                    {ReceiveArray[i]=current;
                     i++;
-                    tomp1=tomp;}             
+                    previous=current;}             
                       position++;
                 }
                 // Stores the closing 0x55. A frame longer than 64 bytes throws here or above and
                 // returns false.
-                ReceiveArray[i++]=tomp;
+                ReceiveArray[i++]=current;
             }
             catch
             {
