@@ -132,13 +132,12 @@ namespace K60主控器硬件功能测试
 
            PublicVar.g_SendByteArray = new byte[length+4];
 
-           byte cmdtyte = (byte)Cmdtype;
            byte startframe = 0XAA; 
            byte endframe = 0X55;
 
            PublicVar.g_SendByteArray[0] = startframe;
            PublicVar.g_SendByteArray[1] = (byte)(length+4);
-           PublicVar.g_SendByteArray[2] = cmdtyte;
+           PublicVar.g_SendByteArray[2] = (byte)Cmdtype;
 
            for (i = 3; i < length + 3; i++)
                PublicVar.g_SendByteArray[i] = data[i-3];
