@@ -116,9 +116,9 @@ namespace K60主控器硬件功能测试
             return true;
         }
 
-       public  void SetInterrupt(SerialPort Port, int a)
+       public  void SetInterrupt(SerialPort Port, int threshold)
        {
-            Port.ReceivedBytesThreshold = a;
+            Port.ReceivedBytesThreshold = threshold;
        }
 
         /// <summary>
